@@ -7,12 +7,12 @@ using System.Xml.Serialization;
 namespace CALTETIX.Softphone.DataMeeting.Common
 {
     /// <summary>
-    /// XMLでやり取りする情報の基底クラス
+    /// Data sent as XML
     /// </summary>
     public class SerializableInfo
     {
         /// <summary>
-        /// XML文字列に変換 (one line, no declaration)
+        /// XML of this object, one line, no declaration
         /// </summary>
         public string Serialize()
         {
@@ -28,10 +28,10 @@ namespace CALTETIX.Softphone.DataMeeting.Common
         }
 
         /// <summary>
-        /// XML文字列から復元. Text that is not such XML throws.
+        /// Reads XML back. Text that is not such XML throws.
         /// </summary>
-        /// <param name="xml">XML文字列</param>
-        /// <param name="type">復元する型</param>
+        /// <param name="xml">XML</param>
+        /// <param name="type">Type to read</param>
         public static object Desirialize(string xml, Type type)
         {
             using (StringReader sr = new StringReader(xml))
@@ -42,27 +42,27 @@ namespace CALTETIX.Softphone.DataMeeting.Common
     }
 
     /// <summary>
-    /// チャット1行: 送信者と本文
+    /// One chat line
     /// </summary>
     public class ChatInfo : SerializableInfo
     {
-        /// <summary> 送信者のユーザID</summary>
+        /// <summary> Sender's user ID</summary>
         public string UserID { get; set; }
-        /// <summary> 本文</summary>
+        /// <summary> Text</summary>
         public string Message { get; set; }
     }
 
     /// <summary>
-    /// チャット情報のリスト
+    /// Chat lines
     /// </summary>
     public class ChatInfoData : SerializableInfo
     {
-        /// <summary> ChatInfoのリスト</summary>
+        /// <summary> ChatInfo items</summary>
         [XmlArrayItem(typeof(ChatInfo))]
         public ArrayList ChatInfoList { get; set; } = new ArrayList();
 
         /// <summary>
-        /// チャット情報を追加
+        /// Adds a line
         /// </summary>
         public void AddChatInfo(ChatInfo chatInfo)
         {
@@ -71,11 +71,11 @@ namespace CALTETIX.Softphone.DataMeeting.Common
     }
 
     /// <summary>
-    /// catchup要求
+    /// Catch-up request
     /// </summary>
     public class CatchupInfo : SerializableInfo
     {
-        /// <summary> 要求したユーザID</summary>
+        /// <summary> Requesting user ID</summary>
         public string UserID { get; set; }
     }
 }

@@ -1,15 +1,15 @@
 namespace CALTETIX.Softphone.DataMeeting.Common
 {
     /// <summary>
-    /// チャットのコマンドID
+    /// Command IDs of the terminals
     /// </summary>
     public enum ChatMessageType
     {
-        /// <summary> チャットメッセージ (ChatInfoData)</summary>
+        /// <summary> Chat lines (ChatInfoData)</summary>
         ReceiveChatString = 1,
-        /// <summary> catchup要求 (CatchupInfo)</summary>
+        /// <summary> Catch-up request (CatchupInfo)</summary>
         CatchupReq = 2,
-        /// <summary> catchup応答 (ChatInfoData of every stored line)</summary>
+        /// <summary> Catch-up answer (ChatInfoData of every stored line)</summary>
         CatchupAck = 3,
     }
 }

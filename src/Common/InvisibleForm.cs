@@ -3,12 +3,12 @@ using System.Windows.Forms;
 namespace CALTETIX.Softphone.DataMeeting.Common
 {
     /// <summary>
-    /// 表示されないフォーム. Its handle exists once constructed, so BeginInvoke reaches the UI thread.
+    /// A form that never shows. Its handle exists once constructed, so BeginInvoke reaches the UI thread.
     /// </summary>
     public class InvisibleForm : Form
     {
         /// <summary>
-        /// 初期化
+        /// Creates the handle
         /// </summary>
         public InvisibleForm()
         {
@@ -16,7 +16,7 @@ namespace CALTETIX.Softphone.DataMeeting.Common
         }
 
         /// <summary>
-        /// 常に非表示
+        /// Keeps the form hidden
         /// </summary>
         protected override void SetVisibleCore(bool value)
         {

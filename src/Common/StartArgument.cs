@@ -3,39 +3,39 @@ using System;
 namespace CALTETIX.Softphone.DataMeeting.Common
 {
     /// <summary>
-    /// 起動引数情報
+    /// Start arguments, in the order of the command line
     /// </summary>
     public class StartArgument
     {
-        /// <summary> GMのIPアドレス</summary>
+        /// <summary> GM address</summary>
         public string GmIPAddoress { get; private set; }
-        /// <summary> GMのポート</summary>
+        /// <summary> GM port</summary>
         public int GmPort { get; private set; }
-        /// <summary> このマネージャのサーバID</summary>
+        /// <summary> Server ID of this manager</summary>
         public string SlapID { get; private set; }
-        /// <summary> グループID</summary>
+        /// <summary> Group ID</summary>
         public string GroupID { get; private set; }
-        /// <summary> アイドリング (only logged)</summary>
+        /// <summary> Idling (only logged)</summary>
         public string Idling { get; private set; }
-        /// <summary> ログレベル</summary>
+        /// <summary> Log level</summary>
         public int LogLevel { get; private set; }
-        /// <summary> ログファイルのフォルダ</summary>
+        /// <summary> Log folder</summary>
         public string LogFilePath { get; private set; }
-        /// <summary> 待ち受けるローカルアドレス</summary>
+        /// <summary> Local address</summary>
         public string LocalAddress { get; private set; }
-        /// <summary> ローカルポートの最小値</summary>
+        /// <summary> Lowest local port</summary>
         public int LocalPortMin { get; private set; }
-        /// <summary> ローカルポートの最大値</summary>
+        /// <summary> Highest local port</summary>
         public int LocalPortMax { get; private set; }
-        /// <summary> ログモード (only logged)</summary>
+        /// <summary> Log mode (only logged)</summary>
         public string LogMode { get; private set; }
-        /// <summary> ログファイルの最大サイズ (bytes)</summary>
+        /// <summary> Log file size limit in bytes</summary>
         public int LogSize { get; private set; }
-        /// <summary> ログファイルの最大数</summary>
+        /// <summary> Log file count limit</summary>
         public int LogCount { get; private set; }
 
         /// <summary>
-        /// プロセス引数の取得
+        /// Reads the command line
         /// </summary>
         /// <returns>false when the count is wrong or a number does not parse</returns>
         public bool GetStartArgument()

@@ -1,6 +1,7 @@
-// Stand-in for the group manager (GM), the server that commands the managers. It listens on
-// 127.0.0.1 only, prints what the servers register and send, and reads commands from standard
-// input to play the terminals and the GM. Nothing is relayed between servers.
+// Stand-in for the group manager (GM), the server that commands the managers: mono GmStub.exe <port>
+// (0 picks a free one). It listens on 127.0.0.1 only, prints what the servers register and send,
+// and reads commands from standard input to play the terminals and the GM. Nothing is relayed
+// between servers.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,13 +15,11 @@ using CALTETIX.Rtc.RtcApSdk;
 namespace CALTETIX.Rtc.GmStub
 {
     /// <summary>
-    /// GMの代わり: mono GmStub.exe &lt;port&gt; (0 picks a free port)
+    /// The GM stand-in
     /// </summary>
     static class Program
     {
-        private const string Usage = "commands: send <userID> <commandID> <text> | gm <commandID> <text> | terminate";
-
-        /// <summary> 登録したサーバへの書き込み口</summary>
+        /// <summary> Writers to the registered servers</summary>
         private static readonly List<BinaryWriter> Servers = new List<BinaryWriter>();
 
         static void Main(string[] args)
@@ -32,8 +31,8 @@ namespace CALTETIX.Rtc.GmStub
             {
                 while (true)
                 {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client.GetStream())) { IsBackground = true }.Start();
+                    Stream stream = listener.AcceptTcpClient().GetStream();
+                    new Thread(() => Serve(stream)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
 
@@ -44,7 +43,6 @@ namespace CALTETIX.Rtc.GmStub
                 int commandID;
                 if (words[0] == "send" && words.Length > 2 && int.TryParse(words[2], out commandID))
                 {
-                    // A terminal's message, the text written as ChatMessage.Add writes it.
                     ToServers(FrameKind.Terminal, new string[] { words[1] }, commandID, string.Join(" ", words.Skip(3)));
                 }
                 else if (words[0] == "gm" && words.Length > 1 && int.TryParse(words[1], out commandID))
@@ -57,19 +55,20 @@ namespace CALTETIX.Rtc.GmStub
                 }
                 else
                 {
-                    Console.WriteLine(Usage);
+                    Console.WriteLine("commands: send <userID> <commandID> <text> | gm <commandID> <text> | terminate");
                 }
             }
         }
 
+        /// <summary>
+        /// Writes one frame to every registered server, the text as ChatMessage.Add writes it
+        /// </summary>
         private static void ToServers(FrameKind kind, string[] ids, int commandID, string text)
         {
-            byte[] data = null;
+            MemoryStream data = new MemoryStream();
             if (text != null)
             {
-                MemoryStream ms = new MemoryStream();
-                new BinaryWriter(ms).Write(text);
-                data = ms.ToArray();
+                new BinaryWriter(data).Write(text);
             }
             lock (Servers)
             {
@@ -77,7 +76,7 @@ namespace CALTETIX.Rtc.GmStub
                 {
                     try
                     {
-                        Frame.Write(writer, kind, ids, null, commandID, data);
+                        Frame.Write(writer, kind, ids, null, commandID, data.ToArray());
                     }
                     catch (IOException)
                     {
@@ -87,6 +86,9 @@ namespace CALTETIX.Rtc.GmStub
             }
         }
 
+        /// <summary>
+        /// Reads one server's registration, then prints each frame that it sends
+        /// </summary>
         private static void Serve(Stream stream)
         {
             BinaryReader reader = new BinaryReader(stream);
@@ -104,8 +106,9 @@ namespace CALTETIX.Rtc.GmStub
                 while (true)
                 {
                     Frame frame = Frame.Read(reader);
+                    string data = new BinaryReader(new MemoryStream(frame.Data)).ReadString();
                     Console.WriteLine("frame from {0}: receivers={1} servers={2} command={3} data={4}",
-                        serverID, Join(frame.IDs), Join(frame.ServerIDs), frame.CommandID, AsString(frame.Data));
+                        serverID, Join(frame.IDs), Join(frame.ServerIDs), frame.CommandID, data);
                 }
             }
             catch (IOException)
@@ -121,18 +124,6 @@ namespace CALTETIX.Rtc.GmStub
         private static string Join(string[] ids)
         {
             return ids == null ? "-" : string.Join(",", ids);
-        }
-
-        private static string AsString(byte[] data)
-        {
-            try
-            {
-                return new BinaryReader(new MemoryStream(data)).ReadString();
-            }
-            catch (IOException)
-            {
-                return string.Format("({0} bytes)", data.Length);
-            }
         }
     }
 }

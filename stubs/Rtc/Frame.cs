@@ -4,24 +4,13 @@ using System.IO;
 namespace CALTETIX.Rtc.RtcApSdk
 {
     /// <summary>
-    /// フレームの種類
+    /// Register and Send go from a server to the GM, the others from the GM to the servers.
     /// </summary>
-    internal enum FrameKind : byte
-    {
-        /// <summary> server to GM: IDs = { serverID, groupID }</summary>
-        Register,
-        /// <summary> server to GM: IDs = receiver user IDs, ServerIDs, command ID, data</summary>
-        Send,
-        /// <summary> GM to server, a terminal's message: IDs = { sender user ID }</summary>
-        Terminal,
-        /// <summary> GM to server, a message of the GM's own</summary>
-        GM,
-        /// <summary> GM to server: end</summary>
-        Terminate,
-    }
+    internal enum FrameKind : byte { Register, Send, Terminal, GM, Terminate }
 
     /// <summary>
-    /// One frame: the kind, two ID lists (either may be null), a command ID and the data.
+    /// One frame: two ID lists (either may be null), a command ID and the data. Register carries
+    /// { serverID, groupID }, Send the receivers and server IDs, Terminal { sender's user ID }.
     /// </summary>
     internal class Frame
     {
@@ -32,34 +21,36 @@ namespace CALTETIX.Rtc.RtcApSdk
         public byte[] Data;
 
         /// <summary>
-        /// フレームを書く
+        /// Writes one frame
         /// </summary>
         public static void Write(BinaryWriter writer, FrameKind kind, string[] ids, string[] serverIDs, int commandID, byte[] data)
         {
+            data = data ?? new byte[0];
             lock (writer)
             {
                 writer.Write((byte)kind);
                 WriteIDs(writer, ids);
                 WriteIDs(writer, serverIDs);
                 writer.Write(commandID);
-                writer.Write(data == null ? 0 : data.Length);
-                writer.Write(data ?? new byte[0]);
+                writer.Write(data.Length);
+                writer.Write(data);
                 writer.Flush();
             }
         }
 
         /// <summary>
-        /// フレームを読む. The end of the stream throws EndOfStreamException.
+        /// Reads one frame. The end of the stream throws EndOfStreamException.
         /// </summary>
         public static Frame Read(BinaryReader reader)
         {
-            Frame frame = new Frame();
-            frame.Kind = (FrameKind)reader.ReadByte();
-            frame.IDs = ReadIDs(reader);
-            frame.ServerIDs = ReadIDs(reader);
-            frame.CommandID = reader.ReadInt32();
-            frame.Data = reader.ReadBytes(reader.ReadInt32());
-            return frame;
+            return new Frame
+            {
+                Kind = (FrameKind)reader.ReadByte(),
+                IDs = ReadIDs(reader),
+                ServerIDs = ReadIDs(reader),
+                CommandID = reader.ReadInt32(),
+                Data = reader.ReadBytes(reader.ReadInt32()),
+            };
         }
 
         private static void WriteIDs(BinaryWriter writer, string[] ids)
@@ -74,11 +65,7 @@ namespace CALTETIX.Rtc.RtcApSdk
         private static string[] ReadIDs(BinaryReader reader)
         {
             int count = reader.ReadInt32();
-            if (count < 0)
-            {
-                return null;
-            }
-            string[] ids = new string[count];
+            string[] ids = count < 0 ? null : new string[count];
             for (int i = 0; i < count; i++)
             {
                 ids[i] = reader.ReadString();

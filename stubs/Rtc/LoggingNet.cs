@@ -19,31 +19,28 @@ namespace CALTETIX.Rtc.RtcLoggingNet
         private int _fileSizeMax;
         private int _fileCountMax;
 
-        /// <summary>
-        /// 初期化
-        /// </summary>
-        /// <param name="fileName">ログファイル名 (without ".log")</param>
+        /// <summary> Logs to fileName + ".log"</summary>
         public LoggingNet(string fileName)
         {
             _path = fileName + ".log";
         }
 
-        /// <summary> 出力するレベルの上限</summary>
+        /// <summary> Highest level written</summary>
         public void SetoutLevel(int level) { _outLevel = level; }
-        /// <summary> 行に書くファイル名</summary>
+        /// <summary> File name in each line</summary>
         public void SetfileName(string fileName) { _fileName = fileName; }
-        /// <summary> 行に書く関数名</summary>
+        /// <summary> Function name in each line</summary>
         public void SetfunctionName(string functionName) { _functionName = functionName; }
-        /// <summary> このサイズ (bytes) を超えたファイルは退避される. 0 is no limit.</summary>
+        /// <summary> A file past this many bytes is moved aside; 0 is no limit</summary>
         public void SetfileSizeMax(int size) { _fileSizeMax = size; }
-        /// <summary> 残すファイル数 (the current one included)</summary>
+        /// <summary> Files kept, the current one included</summary>
         public void SetfileCountMax(int count) { _fileCountMax = count; }
 
-        /// <summary> レベル1</summary>
+        /// <summary> Level 1</summary>
         public void Error(string message) { Write(1, "ERROR", message); }
-        /// <summary> レベル2</summary>
+        /// <summary> Level 2</summary>
         public void Information(string message) { Write(2, "INFO", message); }
-        /// <summary> レベル3</summary>
+        /// <summary> Level 3</summary>
         public void Debug(string message) { Write(3, "DEBUG", message); }
 
         private void Write(int level, string levelName, string message)

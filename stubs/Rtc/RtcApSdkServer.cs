@@ -10,24 +10,20 @@ using CALTETIX.Rtc.RtcLoggingNet;
 
 namespace CALTETIX.Rtc.RtcApSdk
 {
-    /// <summary> 起動通知</summary>
+    /// <summary> Boot</summary>
     public delegate void ServerBootEventHandler(object sender, EventArgs e);
-    /// <summary> エラー通知</summary>
+    /// <summary> Error</summary>
     public delegate void ServerErrorEventHandler(object sender, ServerErrorEventArgs e);
-    /// <summary> 終了通知</summary>
+    /// <summary> Terminate</summary>
     public delegate void ServerTerminateEventHandler(object sender, EventArgs e);
 
-    /// <summary>
-    /// エラー通知の引数
-    /// </summary>
+    /// <summary> Error's arguments</summary>
     public class ServerErrorEventArgs : EventArgs
     {
         /// <summary> 1: no free local port, 2: the GM refused the connection, 3: the connection broke</summary>
         public int ErrorCode { get; private set; }
 
-        /// <summary>
-        /// 初期化
-        /// </summary>
+        /// <summary> Sets the code</summary>
         public ServerErrorEventArgs(int errorCode)
         {
             ErrorCode = errorCode;
@@ -35,7 +31,7 @@ namespace CALTETIX.Rtc.RtcApSdk
     }
 
     /// <summary>
-    /// GMに登録し, 端末とGMからのメッセージを受け取るサーバ
+    /// A server that registers at the GM and receives the messages of terminals and of the GM
     /// </summary>
     public abstract class RtcApSdkServer : IDisposable
     {
@@ -46,38 +42,37 @@ namespace CALTETIX.Rtc.RtcApSdk
         private BinaryWriter _writer;
         private volatile bool _disposed;
 
-        /// <summary> 起動通知</summary>
+        /// <summary> Registered at the GM</summary>
         public event ServerBootEventHandler Boot;
-        /// <summary> エラー通知</summary>
+        /// <summary> Start or the connection failed</summary>
         public event ServerErrorEventHandler Error;
-        /// <summary> 終了通知</summary>
+        /// <summary> The GM ended this server</summary>
         public event ServerTerminateEventHandler Terminate;
 
-        /// <summary> ログレベル</summary>
+        /// <summary> Log level of the server's logger</summary>
         public virtual int LogLevel
         {
             get { return _logLevel; }
             set { _logLevel = value; _loggingNet.SetoutLevel(value); }
         }
-        /// <summary> 関数名</summary>
+        /// <summary> Function name of the server's logger</summary>
         public virtual string LogFunctionName
         {
             get { return _logFunctionName; }
             set { _logFunctionName = value; _loggingNet.SetfunctionName(value); }
         }
-        /// <summary> 接続元のローカルアドレス</summary>
+        /// <summary> Local address to bind</summary>
         public string LocalAddress { get; set; }
-        /// <summary> ローカルポートの最小値</summary>
+        /// <summary> Lowest local port</summary>
         public int LocalPortMin { get; set; }
-        /// <summary> ローカルポートの最大値</summary>
+        /// <summary> Highest local port</summary>
         public int LocalPortMax { get; set; }
-        /// <summary> 登録したサーバID</summary>
+        /// <summary> The slapID given to Start</summary>
         public string ServerID { get; private set; }
 
         /// <summary>
-        /// 初期化. The LogLevel and LogFunctionName setters are not called here.
+        /// Makes the logger. The LogLevel and LogFunctionName setters are not called here.
         /// </summary>
-        /// <param name="logFileName">ログファイル名</param>
         protected RtcApSdkServer(string logFileName)
         {
             _loggingNet = new LoggingNet(logFileName);
@@ -85,27 +80,28 @@ namespace CALTETIX.Rtc.RtcApSdk
         }
 
         /// <summary>
-        /// GMに接続して登録し, 受信を始める. Failures raise Error.
+        /// Binds the first free local port, connects to the GM, registers and starts reading.
+        /// Failures raise Error.
         /// </summary>
         public void Start(string gmAddress, int gmPort, string slapID, string groupID)
         {
             ServerID = slapID;
             IPAddress localAddress = IPAddress.Parse(LocalAddress);
-            Socket socket = null;
-            for (int port = LocalPortMin; port <= LocalPortMax && socket == null; port++)
+            Socket socket = new Socket(localAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            try
             {
-                socket = new Socket(localAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                try
+                for (int port = LocalPortMin; !socket.IsBound; port++)
                 {
-                    socket.Bind(new IPEndPoint(localAddress, port));
-                }
-                catch (SocketException)
-                {
-                    socket.Close();
-                    socket = null;
+                    try
+                    {
+                        socket.Bind(new IPEndPoint(localAddress, port));
+                    }
+                    catch (SocketException) when (port < LocalPortMax)
+                    {
+                    }
                 }
             }
-            if (socket == null)
+            catch (SocketException)
             {
                 RaiseError(1);
                 return;
@@ -116,7 +112,6 @@ namespace CALTETIX.Rtc.RtcApSdk
             }
             catch (SocketException)
             {
-                socket.Close();
                 RaiseError(2);
                 return;
             }
@@ -124,41 +119,31 @@ namespace CALTETIX.Rtc.RtcApSdk
             _stream = new NetworkStream(socket, true);
             _writer = new BinaryWriter(_stream);
             Frame.Write(_writer, FrameKind.Register, new string[] { slapID, groupID }, null, 0, null);
-            if (Boot != null)
-            {
-                Boot(this, EventArgs.Empty);
-            }
+            Boot?.Invoke(this, EventArgs.Empty);
             new Thread(ReadFrames) { IsBackground = true }.Start();
         }
 
         /// <summary>
-        /// GM経由で送信. Either list may be null.
+        /// Sends to user IDs and to server IDs (everyone on that server) through the GM.
+        /// Either list may be null.
         /// </summary>
-        /// <param name="receiverIDs">受信するユーザID</param>
-        /// <param name="serverIDs">受信するサーバID (everyone on that server)</param>
-        /// <param name="commandID">コマンドID</param>
-        /// <param name="data">データ</param>
         protected void Send(string[] receiverIDs, string[] serverIDs, int commandID, byte[] data)
         {
-            _loggingNet.Debug(string.Format("Send (commandID = {0})", commandID));
             Frame.Write(_writer, FrameKind.Send, receiverIDs, serverIDs, commandID, data);
         }
 
-        /// <summary> GMからの受信</summary>
+        /// <summary> A message of the GM's own</summary>
         protected abstract void GMReceive(int commandID, byte[] receiveData);
-        /// <summary> 端末からの受信</summary>
+        /// <summary> A terminal's message</summary>
         protected abstract void Receive(int commandID, byte[] receiveData);
 
         /// <summary>
-        /// 切断. It may be called from the Terminate handler on the reading thread.
+        /// Disconnects. It may be called from the Terminate handler on the reading thread.
         /// </summary>
         public void Dispose()
         {
             _disposed = true;
-            if (_stream != null)
-            {
-                _stream.Close();
-            }
+            _stream?.Close();
         }
 
         private void ReadFrames()
@@ -192,19 +177,16 @@ namespace CALTETIX.Rtc.RtcApSdk
                 }
                 return;
             }
-            if (!_disposed && Terminate != null)
+            if (!_disposed)
             {
-                Terminate(this, EventArgs.Empty);
+                Terminate?.Invoke(this, EventArgs.Empty);
             }
         }
 
         private void RaiseError(int errorCode)
         {
             _loggingNet.Error(string.Format("Error (errorCode = {0})", errorCode));
-            if (Error != null)
-            {
-                Error(this, new ServerErrorEventArgs(errorCode));
-            }
+            Error?.Invoke(this, new ServerErrorEventArgs(errorCode));
         }
     }
 }
