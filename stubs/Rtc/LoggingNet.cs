@@ -23,6 +23,7 @@ namespace CALTETIX.Rtc.RtcLoggingNet
         public LoggingNet(string fileName)
         {
             _path = fileName + ".log";
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)));
         }
 
         /// <summary> Highest level written</summary>
@@ -54,7 +55,6 @@ namespace CALTETIX.Rtc.RtcLoggingNet
                 DateTime.Now, levelName, _fileName, _functionName, message.Replace("%%", "%"), Environment.NewLine);
             lock (FileLock)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)));
                 if (_fileSizeMax > 0 && File.Exists(_path) && new FileInfo(_path).Length > _fileSizeMax)
                 {
                     // X.log becomes X.log.1, X.log.1 becomes X.log.2, ... and the oldest is dropped.
