@@ -65,18 +65,19 @@ namespace CALTETIX.Rtc.GmStub
         /// </summary>
         private static void ToServers(FrameKind kind, string[] ids, int commandID, string text)
         {
-            MemoryStream data = new MemoryStream();
+            MemoryStream stream = new MemoryStream();
             if (text != null)
             {
-                new BinaryWriter(data).Write(text);
+                new BinaryWriter(stream).Write(text);
             }
+            byte[] data = stream.ToArray();
             lock (Servers)
             {
                 foreach (BinaryWriter writer in Servers)
                 {
                     try
                     {
-                        Frame.Write(writer, kind, ids, null, commandID, data.ToArray());
+                        Frame.Write(writer, kind, ids, null, commandID, data);
                     }
                     catch (IOException)
                     {
